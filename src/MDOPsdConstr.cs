@@ -47,7 +47,7 @@ namespace Mindopt
                 // for this single element only.
                 int code = Native.getdblattrelement(
                     _model, MDO.NameToString(attr), _index, val.AsPtr(0));
-                if (code != Constant.RETCODE_OK)
+                if (code != MDO.Error.OKAY)
                     throw new MDOException(code);
                 // This is read before the finally runs, so the buffer is still valid here.
                 return val.Read(0);
@@ -76,7 +76,7 @@ namespace Mindopt
             try {
                 int code = Native.getstrattrelement(
                     _model, MDO.NameToString(attr), _index, val.AsPtr(0));
-                if (code != Constant.RETCODE_OK)
+                if (code != MDO.Error.OKAY)
                     throw new MDOException(code);
                 // The string is read from the native pointer before the buffer is disposed.
                 return val.Read(0);
@@ -103,7 +103,7 @@ namespace Mindopt
             // attribute and value are accepted.
             int code = Native.setdblattrelement(
                 _model, MDO.NameToString(attr), _index, value);
-            if (code != Constant.RETCODE_OK)
+            if (code != MDO.Error.OKAY)
                 throw new MDOException(code);
         }
 
@@ -122,7 +122,7 @@ namespace Mindopt
             // is accepted.
             int code = Native.setstrattrelement(
                 _model, MDO.NameToString(attr), _index, value);
-            if (code != Constant.RETCODE_OK)
+            if (code != MDO.Error.OKAY)
                 throw new MDOException(code);
         }
     }

@@ -38,7 +38,7 @@ namespace Mindopt
             {
                 int code = Native.getintattrelement(
                     _model, MDO.NameToString(attr), _index, val.AsPtr(0));
-                if (code != Constant.RETCODE_OK)
+                if (code != MDO.Error.OKAY)
                     throw new MDOException(code);
                 // The value is read before the finally frees the buffer.
                 return val.Read(0);
@@ -65,7 +65,7 @@ namespace Mindopt
             try {
                 int code = Native.getstrattrelement(
                     _model, MDO.NameToString(attr), _index, val.AsPtr(0));
-                if (code != Constant.RETCODE_OK)
+                if (code != MDO.Error.OKAY)
                     throw new MDOException(code);
                 return val.Read(0);
             } finally {
@@ -90,7 +90,7 @@ namespace Mindopt
                 int code = Native.getmatattrelement(
                     _model, MDO.NameToString(attr), _index,
                     nzs.AsPtr(0), rowSize.AsPtr(0), colSize.AsPtr(0), IntPtr.Zero, IntPtr.Zero);
-                if (code != Constant.RETCODE_OK)
+                if (code != MDO.Error.OKAY)
                     throw new MDOException(code);
                 rows = rowSize.Read(0);
                 cols = colSize.Read(0);
@@ -114,7 +114,7 @@ namespace Mindopt
                 int code = Native.getmatattrelement(
                     _model, MDO.NameToString(attr), _index,
                     nzs.AsPtr(0), rowSize.AsPtr(0), colSize.AsPtr(0), idxs.AsPtr(0), vals.AsPtr(0));
-                if (code != Constant.RETCODE_OK)
+                if (code != MDO.Error.OKAY)
                     throw new MDOException(code);
 
                 int[] indices = new int[numNz];
@@ -152,7 +152,7 @@ namespace Mindopt
         {
             int code = Native.setintattrelement(
                 _model, MDO.NameToString(attr), _index, value);
-            if (code != Constant.RETCODE_OK)
+            if (code != MDO.Error.OKAY)
                 throw new MDOException(code);
         }
 
@@ -169,7 +169,7 @@ namespace Mindopt
         public void Set(MDO.StringAttr attr, string value) {
             int code = Native.setstrattrelement(
                 _model, MDO.NameToString(attr), _index, value);
-            if (code != Constant.RETCODE_OK)
+            if (code != MDO.Error.OKAY)
                 throw new MDOException(code);
         }
 
@@ -188,7 +188,7 @@ namespace Mindopt
                 value.Cols,
                 value._indices,
                 value._data);
-            if (code != Constant.RETCODE_OK)
+            if (code != MDO.Error.OKAY)
                 throw new MDOException(code);
         }
 

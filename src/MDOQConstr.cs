@@ -33,7 +33,7 @@ namespace Mindopt
             {
                 int code = Native.getdblattrelement(
                     _model, MDO.NameToString(attr), _index, val.AsPtr(0));
-                if (code != Constant.RETCODE_OK)
+                if (code != MDO.Error.OKAY)
                     throw new MDOException(code);
                 // The value is read before the finally disposes the buffer.
                 return val.Read(0);
@@ -61,7 +61,7 @@ namespace Mindopt
             try {
                 int code = Native.getstrattrelement(
                     _model, MDO.NameToString(attr), _index, val.AsPtr(0));
-                if (code != Constant.RETCODE_OK)
+                if (code != MDO.Error.OKAY)
                     throw new MDOException(code);
                 // The string is read from the native pointer before the buffer is disposed.
                 return val.Read(0);
@@ -88,7 +88,7 @@ namespace Mindopt
             // MDOException.
             int code = Native.setdblattrelement(
                 _model, MDO.NameToString(attr), _index, value);
-            if (code != Constant.RETCODE_OK)
+            if (code != MDO.Error.OKAY)
                 throw new MDOException(code);
         }
 
@@ -106,7 +106,7 @@ namespace Mindopt
             // The string is passed straight to the native setter.
             int code = Native.setstrattrelement(
                 _model, MDO.NameToString(attr), _index, value);
-            if (code != Constant.RETCODE_OK)
+            if (code != MDO.Error.OKAY)
                 throw new MDOException(code);
         }
 

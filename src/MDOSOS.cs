@@ -32,7 +32,7 @@ namespace Mindopt
             {
                 int code = Native.getintattrelement(
                     _model, MDO.NameToString(attr), _index, val.AsPtr(0));
-                if (code != Constant.RETCODE_OK)
+                if (code != MDO.Error.OKAY)
                     throw new MDOException(code);
                 // The value is read before the buffer is released.
                 return val.Read(0);
@@ -62,7 +62,7 @@ namespace Mindopt
             // Any nonzero return code from the native setter becomes an MDOException.
             int code = Native.setintattrelement(
                 _model, MDO.NameToString(attr), _index, value);
-            if (code != Constant.RETCODE_OK)
+            if (code != MDO.Error.OKAY)
                 throw new MDOException(code);
         }
         

@@ -42,7 +42,7 @@ namespace Mindopt
             {
                 int code = Native.getintattrelement(
                     _model, MDO.NameToString(attr), _index, val.AsPtr(0));
-                if (code != Constant.RETCODE_OK)
+                if (code != MDO.Error.OKAY)
                     throw new MDOException(code);
                 return val.Read(0);
             }
@@ -69,7 +69,7 @@ namespace Mindopt
             {
                 int code = Native.getdblattrelement(
                     _model, MDO.NameToString(attr), _index, val.AsPtr(0));
-                if (code != Constant.RETCODE_OK)
+                if (code != MDO.Error.OKAY)
                     throw new MDOException(code);
                 return val.Read(0);
             }
@@ -96,7 +96,7 @@ namespace Mindopt
             {
                 int code = Native.getcharattrelement(
                     _model, MDO.NameToString(attr), _index, val.AsPtr(0));
-                if (code != Constant.RETCODE_OK)
+                if (code != MDO.Error.OKAY)
                     throw new MDOException(code);
                 // The native code writes a single byte; this widens it in place to a 16-bit char
                 // so that Read returns that byte as a C# char.
@@ -126,7 +126,7 @@ namespace Mindopt
             try {
                 int code = Native.getstrattrelement(
                     _model, MDO.NameToString(attr), _index, val.AsPtr(0));
-                if (code != Constant.RETCODE_OK)
+                if (code != MDO.Error.OKAY)
                     throw new MDOException(code);
                 return val.Read(0);
             } finally {
@@ -151,7 +151,7 @@ namespace Mindopt
         {
             int code = Native.setintattrelement(
                 _model, MDO.NameToString(attr), _index, value);
-            if (code != Constant.RETCODE_OK)
+            if (code != MDO.Error.OKAY)
                 throw new MDOException(code);
         }
 
@@ -172,7 +172,7 @@ namespace Mindopt
         {
             int code = Native.setdblattrelement(
                 _model, MDO.NameToString(attr), _index, value);
-            if (code != Constant.RETCODE_OK)
+            if (code != MDO.Error.OKAY)
                 throw new MDOException(code);
         }
 
@@ -195,7 +195,7 @@ namespace Mindopt
             // The char is passed as it is, and the native code decides how to narrow it.
             int code = Native.setcharattrelement(
                 _model, MDO.NameToString(attr), _index, value);
-            if (code != Constant.RETCODE_OK)
+            if (code != MDO.Error.OKAY)
                 throw new MDOException(code);
         }
 
@@ -212,7 +212,7 @@ namespace Mindopt
         public void Set(MDO.StringAttr attr, string value) {
             int code = Native.setstrattrelement(
                 _model, MDO.NameToString(attr), _index, value);
-            if (code != Constant.RETCODE_OK)
+            if (code != MDO.Error.OKAY)
                 throw new MDOException(code);
         }
 
