@@ -309,7 +309,7 @@ API int MDOaddvars(Model *m, int numvars, int numnz, const int *vbeg, const int 
         v.name = varnames && varnames[j] ? varnames[j] : default_name("C", m->vars.size());
         int index = m->vars.size();
         m->vars.push_back(v);
-        int end = j + 1 < numvars ? vbeg[j + 1] : numnz;
+        int end = j + 1 < numvars && numnz ? vbeg[j + 1] : numnz;
         for (int k = numnz ? vbeg[j] : 0; k < end; ++k) m->rows[vind[k]].lin[index] += vval[k];
     }
     clear_solution(m);
