@@ -66,9 +66,12 @@ glp_prob *build(Model *m, bool integer) {
         double lo = v.lb, hi = v.ub;
         if (v.type == 'B') lo = std::max(lo, 0.0), hi = std::min(hi, 1.0);
         if (integer && (v.type == 'S' || v.type == 'N')) lo = std::min(lo, 0.0), hi = std::max(finite(m, hi), 0.0);
-        glp_set_col_bnds(p, j + 1, bounds_type(lo, hi), lo, hi);
         glp_set_obj_coef(p, j + 1, v.obj);
-        if (integer && v.type != 'C' && v.type != 'S') glp_set_col_kind(p, j + 1, GLP_IV);
+        if (integer && v.type != 'C' && v.type != 'S') {
+            glp_set_col_kind(p, j + 1, GLP_IV);
+            lo = lo > -INF ? std::ceil(lo - 1e-9) : lo, hi = hi < INF ? std::floor(hi + 1e-9) : hi;
+        }
+        glp_set_col_bnds(p, j + 1, bounds_type(lo, hi), lo, hi);
     }
     for (size_t i = 0; i < m->rows.size(); ++i) set_row(p, i + 1, m->rows[i].lin, m->rows[i].lo, m->rows[i].hi);
     if (!integer) return p;
@@ -414,10 +417,25 @@ API int MDOreadmodel(Env *env, const char *filename, Model **modelP) {
     bool mps = ends_with(name, ".mps"), lp = ends_with(name, ".lp");
     if (!mps && !lp) return fail(env, FORMAT_ERROR);
     if (!exists(filename)) return fail(env, FILE_READ_ERROR);
+    // GLPK's MPS reader has no OBJSENSE section: it is taken out here and applied below.
+    std::string text, tmp = std::string(filename) + ".glpk";
+    bool max = false;
+    if (mps) {
+        FILE *f = fopen(filename, "r");
+        char line[4096];
+        while (fgets(line, sizeof line, f)) {
+            if (strncmp(line, "OBJSENSE", 8) == 0 && fgets(line, sizeof line, f)) max = strstr(line, "MAX") != nullptr;
+            else text += line;
+        }
+        fclose(f);
+        f = fopen(tmp.c_str(), "w");
+        if (f) fputs(text.c_str(), f), fclose(f);
+    }
     glp_prob *p = glp_create_prob();
     glp_term_out(GLP_OFF);
-    int ret = mps ? glp_read_mps(p, GLP_MPS_FILE, nullptr, filename) : glp_read_lp(p, nullptr, filename);
+    int ret = mps ? glp_read_mps(p, GLP_MPS_FILE, nullptr, tmp.c_str()) : glp_read_lp(p, nullptr, filename);
     glp_term_out(GLP_ON);
+    if (mps) remove(tmp.c_str()), glp_set_obj_dir(p, max ? GLP_MAX : GLP_MIN);
     int error = ret ? fail(env, FORMAT_ERROR) : MDOnewmodel(env, modelP, glp_get_prob_name(p), 0, 0, 0, 0, 0, 0);
     if (error) return glp_delete_prob(p), error;
     Model *m = *modelP;
@@ -473,7 +491,22 @@ API int MDOwrite(Model *m, const char *filename) {
     int ret = mps ? glp_write_mps(p, GLP_MPS_FILE, nullptr, filename) : glp_write_lp(p, nullptr, filename);
     glp_term_out(GLP_ON);
     glp_delete_prob(p);
-    return ret ? fail(&m->env, FILE_WRITE_ERROR) : OKAY;
+    if (ret) return fail(&m->env, FILE_WRITE_ERROR);
+    if (mps && m->sense == -1) {
+        // An OBJSENSE section after the NAME line keeps a maximization.
+        std::string text;
+        FILE *f = fopen(filename, "r");
+        char line[4096];
+        while (fgets(line, sizeof line, f)) {
+            text += line;
+            if (strncmp(line, "NAME", 4) == 0) text += "OBJSENSE\n    MAX\n";
+        }
+        fclose(f);
+        f = fopen(filename, "w");
+        fputs(text.c_str(), f);
+        fclose(f);
+    }
+    return OKAY;
 }
 
 // .prm into the model's parameters; .sol and .mst ('name value' lines) as Start values.

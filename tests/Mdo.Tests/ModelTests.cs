@@ -247,6 +247,6 @@ public class ModelTests
         Assert.Equal(MDO.Error.MODEL_INVALID_ROW_IDX, e.ErrorCode);
         Assert.Equal("Constraint index out of range.", e.Message);
         Assert.Equal(MDO.Error.MODEL_INVALID_INDICATOR_COL_IDX, Assert.Throws<MDOException>(() =>
-            model.AddGenConstrIndicator(new MDOModel(model).AddVar(0, 1, 0, 'B', "b"), 1, x <= x)).ErrorCode);
+            model.AddGenConstrIndicator(new MDOModel(model).AddVar(0, 1, 0, 'B', "b"), 1, 1.0 * x <= 1)).ErrorCode);
     }
 }
