@@ -85,7 +85,8 @@ void logline(Env *e, const std::string &text);
 // model.cpp
 void clear_solution(Model *m);
 double row_value(const Model *m, const Row &r, const std::vector<double> &x);
-// lp.cpp, qp.cpp, sdp.cpp
+// lp.cpp, qp.cpp, sdp.cpp, multi.cpp
+int solve_special(Model *m);
 int solve_lp(Model *m);
 int solve_qp(Model *m);
 int solve_sdp(Model *m);

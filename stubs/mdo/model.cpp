@@ -641,5 +641,6 @@ API int MDOoptimize(Model *m) {
     bool psd = !m->psd.empty() || count_kind(m, 2) > 0;
     if ((integer && (quadratic || psd)) || (quadratic && psd)) return fail(&m->env, SOLVER_NOT_AVAILABLE);
     clear_solution(m);
+    if (m->relax || !m->objs.empty()) return solve_special(m);
     return psd ? solve_sdp(m) : quadratic ? solve_qp(m) : solve_lp(m);
 }
