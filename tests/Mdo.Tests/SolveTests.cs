@@ -87,6 +87,21 @@ public class SolveTests
     }
 
     [Fact]
+    public void StartValuesAreTheFirstSolution()
+    {
+        using var model = Quiet.Model();
+        var x = model.AddVar(0, 5, 1, MDO.INTEGER, "x");
+        var y = model.AddVar(0, 5, 1, MDO.INTEGER, "y");
+        model.AddConstr(2 * x + 2 * y <= 3);
+        model.Set(MDO.IntAttr.ModelSense, MDO.MAXIMIZE);
+        model.Set(MDO.DoubleAttr.Start, new[] { x, y }, new[] { 0.0, 0.0 });
+        model.Optimize();
+        Assert.Equal(1.0, model.Get(MDO.DoubleAttr.ObjVal), 6);
+        model.Set(MDO.IntParam.MIP_SolutionNumber, model.Get(MDO.IntAttr.SolCount) - 1);
+        Assert.Equal(0.0, x.Get(MDO.DoubleAttr.Xn) + y.Get(MDO.DoubleAttr.Xn), 6);
+    }
+
+    [Fact]
     public void ModelFilesAreWrittenAndReadBack()
     {
         string dir = Path.GetTempPath();
