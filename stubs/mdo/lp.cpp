@@ -225,7 +225,7 @@ void callback(glp_tree *tree, void *info) {
 }
 
 int status_of_lp(glp_prob *p, int ret) {
-    if (ret == GLP_ENOPFS) return S_INFEASIBLE;
+    if (ret == GLP_ENOPFS || ret == GLP_EBOUND) return S_INFEASIBLE;
     if (ret == GLP_ENODFS) return S_INF_OR_UBD;
     if (ret == GLP_EITLIM) return S_ITERATION_LIMIT;
     if (ret == GLP_ETMLIM) return S_TIME_LIMIT;

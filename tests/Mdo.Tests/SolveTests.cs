@@ -43,6 +43,10 @@ public class SolveTests
     {
         using var model = Lp(out var x, out var y, out var c);
         var d = model.AddConstr(x + y >= 5);
+        x.Set(MDO.DoubleAttr.LB, 4);
+        model.Optimize();
+        Assert.Equal(MDO.Status.INFEASIBLE, model.Get(MDO.IntAttr.Status));
+        x.Set(MDO.DoubleAttr.LB, 0);
         model.Optimize();
         Assert.Equal(MDO.Status.INFEASIBLE, model.Get(MDO.IntAttr.Status));
         Assert.Equal(MDO.Error.NO_SOLN, Assert.Throws<MDOException>(() => model.Get(MDO.DoubleAttr.ObjVal)).ErrorCode);
