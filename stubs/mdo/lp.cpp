@@ -100,7 +100,7 @@ glp_prob *build(Model *m, bool integer) {
         // On: b when the value is 1, 1 - b when it is 0. a'x <= rhs + M (1 - on), M from the bounds.
         double most = 0, least = 0;
         for (auto &kv : g.lin) {
-            double a = kv.first < n ? finite(m, m->vars[kv.first].lb) : 0, b = finite(m, m->vars[kv.first].ub);
+            double a = finite(m, m->vars[kv.first].lb), b = finite(m, m->vars[kv.first].ub);
             most += std::max(kv.second * a, kv.second * b), least += std::min(kv.second * a, kv.second * b);
         }
         for (int side = 0; side < 2; ++side) {

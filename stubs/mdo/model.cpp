@@ -294,7 +294,12 @@ API int MDOnewmodel(Env *env, Model **modelP, const char *name, int numvars, con
     return OKAY;
 }
 
-API Model *MDOcopymodel(Model *m) { return new Model(*m); }
+// The copy has no callback: its MDOModel sets its own.
+API Model *MDOcopymodel(Model *m) {
+    Model *copy = new Model(*m);
+    copy->cb = nullptr, copy->usr = nullptr;
+    return copy;
+}
 API int MDOfreemodel(Model *m) { delete m; return OKAY; }
 API Env *MDOgetenv(Model *m) { return &m->env; }
 
