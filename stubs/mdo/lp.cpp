@@ -126,7 +126,8 @@ struct Search {
     glp_tree *tree = nullptr;
     int n, where = 0, stop = S_UNKNOWN, cuts = 0, branch = -1, way = 0, branchnode = 0;
     bool started = false, startsent = false;
-    std::vector<double> sol, rel;
+    double incumbent = 0;
+    std::vector<double> rel;
     std::vector<std::map<int, double>> cutrows;
     std::vector<std::pair<double, double>> cutbounds;
     std::vector<std::vector<double>> heuristic; // completed solutions for GLPK, full columns
@@ -181,6 +182,16 @@ void callback(glp_tree *tree, void *info) {
     if (!s->started) s->started = true, call(s, 3);
     int reason = glp_ios_reason(tree), active, nodes, total;
     glp_ios_tree_size(tree, &active, &nodes, &total);
+    // A new incumbent, found by a node, GLPK's heuristics or a submitted solution.
+    if (glp_mip_status(p) != GLP_UNDEF && (m->pool.empty() || glp_mip_obj_val(p) != s->incumbent)) {
+        std::vector<double> x(s->n);
+        for (int j = 0; j < s->n; ++j) x[j] = glp_mip_col_val(p, j + 1);
+        s->incumbent = glp_mip_obj_val(p);
+        record(s, x);
+        call(s, 4);
+        int maxsols = iparam(m, "MIP/MaxSols");
+        if (maxsols > 0 && (int)m->pool.size() >= maxsols && !s->stop) s->stop = S_SOLUTION_LIMIT;
+    }
     if (reason == GLP_IROWGEN) {
         s->rel.assign(s->n, 0);
         for (int j = 0; j < s->n; ++j) s->rel[j] = glp_get_col_prim(p, j + 1);
@@ -199,21 +210,13 @@ void callback(glp_tree *tree, void *info) {
         }
         for (auto &cols : s->heuristic) {
             cols.resize(glp_get_num_cols(p));
-            if (glp_ios_heur_sol(tree, cols.data() - 1) == 0) record(s, cols);
+            glp_ios_heur_sol(tree, cols.data() - 1);
         }
         s->heuristic.clear();
     } else if (reason == GLP_IBRANCH && s->branch >= 0 && s->branchnode == glp_ios_curr_node(tree)) {
         if (glp_ios_can_branch(tree, s->branch + 1))
             glp_ios_branch_upon(tree, s->branch + 1, s->way < 0 ? GLP_DN_BRNCH : s->way > 0 ? GLP_UP_BRNCH : GLP_NO_BRNCH);
         s->branch = -1;
-    } else if (reason == GLP_IBINGO) {
-        std::vector<double> x(s->n);
-        for (int j = 0; j < s->n; ++j) x[j] = glp_mip_col_val(p, j + 1);
-        record(s, x);
-        s->sol = x;
-        call(s, 4);
-        int maxsols = iparam(m, "MIP/MaxSols");
-        if (maxsols > 0 && (int)m->pool.size() >= maxsols && !s->stop) s->stop = S_SOLUTION_LIMIT;
     }
     int maxnodes = iparam(m, "MIP/MaxNodes");
     if (maxnodes >= 0 && total > maxnodes && !s->stop) s->stop = S_NODE_LIMIT;

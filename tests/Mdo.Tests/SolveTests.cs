@@ -106,6 +106,23 @@ public class SolveTests
     }
 
     [Fact]
+    public void SearchLimitsEndTheMipSolve()
+    {
+        using var model = Quiet.Model();
+        var x = model.AddVars(new[] { 0.0, 0, 0 }, new[] { 5.0, 5, 5 }, new[] { 3.0, 2, 4 }, new[] { 'I', 'I', 'I' });
+        model.AddConstr(2 * x[0] + 3 * x[1] + 5 * x[2] <= 7.5);
+        model.Set(MDO.IntAttr.ModelSense, MDO.MAXIMIZE);
+        model.Set(MDO.IntParam.MIP_MaxSols, 1);
+        model.Optimize();
+        Assert.Equal(MDO.Status.SOLUTION_LIMIT, model.Get(MDO.IntAttr.Status));
+        Assert.Equal(1, model.Get(MDO.IntAttr.SolCount));
+        model.Set(MDO.IntParam.MIP_MaxSols, -1);
+        model.Set(MDO.IntParam.MIP_MaxNodes, 0);
+        model.Optimize();
+        Assert.Equal(MDO.Status.NODE_LIMIT, model.Get(MDO.IntAttr.Status));
+    }
+
+    [Fact]
     public void ModelFilesAreWrittenAndReadBack()
     {
         string dir = Path.GetTempPath();
