@@ -133,12 +133,6 @@ struct Search {
     std::vector<std::vector<double>> heuristic; // completed solutions for GLPK, full columns
 };
 
-double objective_of(Model *m, const std::vector<double> &x) {
-    double v = m->objcon;
-    for (size_t j = 0; j < m->vars.size(); ++j) v += m->vars[j].obj * x[j];
-    return v;
-}
-
 // Solves a copy of the problem with the set (not UNDEF) values fixed. Gives the full column
 // vector and the objective, or false where the completion is infeasible.
 bool complete(Model *m, const std::vector<double> &set, std::vector<double> &cols, double &obj) {
@@ -326,26 +320,26 @@ int solve_built(Model *m, glp_prob *p, bool integer) {
 }
 
 int solve_lp(Model *m) {
-    bool integer = std::any_of(m->vars.begin(), m->vars.end(), [](const Var &x) { return x.type != 'C'; })
-                || !m->sos.empty() || !m->inds.empty();
+    bool integer = is_integer(m);
     glp_prob *p = build(m, integer);
     int error = solve_built(m, p, integer);
     glp_delete_prob(p);
     return error;
 }
 
+API int MDOgetintattr(Model *m, const char *name, int *v);
+
 API int MDOcbget(Search *s, int where, int what, void *result) {
     Model *m = s->m;
     if (where != s->where || where < 3 || where > 5) return fail(&m->env, CB_INVALID_WHERE);
     double d = 0;
-    int i = 0, nnz = 0;
-    for (const Row &r : m->rows) nnz += r.lin.size();
+    int i = 0;
     int active = 0, nodes = 0, total = 0, node = s->tree ? glp_ios_curr_node(s->tree) : 0;
     if (s->tree) glp_ios_tree_size(s->tree, &active, &nodes, &total);
     switch (what) {
-    case 200: i = m->vars.size(); break;
-    case 201: i = m->rows.size(); break;
-    case 202: i = nnz; break;
+    case 200: return MDOgetintattr(m, "NumVars", (int *)result);
+    case 201: return MDOgetintattr(m, "NumConstrs", (int *)result);
+    case 202: return MDOgetintattr(m, "NumNZs", (int *)result);
     case 300: d = m->pool.empty() ? (m->sense == -1 ? -INF : INF) : objective_of(m, m->pool.front()); break;
     case 301: d = m->bound; break;
     case 302:

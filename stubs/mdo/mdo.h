@@ -84,7 +84,9 @@ int fail(Env *e, int code);
 void logline(Env *e, const std::string &text);
 // model.cpp
 void clear_solution(Model *m);
-double row_value(const Model *m, const Row &r, const std::vector<double> &x);
+bool is_integer(const Model *m);
+double objective_of(const Model *m, const std::vector<double> &x);
+double row_value(const Row &r, const double *x);
 // lp.cpp, qp.cpp, sdp.cpp, multi.cpp
 int solve_special(Model *m);
 int solve_lp(Model *m);

@@ -124,15 +124,13 @@ int getnum(Model *m, const AttrDef *a, int i, double *v) {
     }
     int nnz = 0;
     for (const Row &r : m->rows) nnz += r.lin.size();
-    bool integer = std::any_of(m->vars.begin(), m->vars.end(), [](const Var &x) { return x.type != 'C'; })
-                || !m->sos.empty() || !m->inds.empty();
     const Var *x = a->scope == 'V' ? &m->vars[i] : nullptr;
     const Row *r = a->scope == 'R' ? &m->rows[i] : nullptr;
     *v = is("MinSense") ? m->sense == 1 : is("ModelSense") ? m->sense : is("HasSolution") ? m->has
        : is("HasPrimalRay") ? m->primalray : is("HasDualRay") ? m->dualray : is("NumVars") ? m->vars.size()
        : is("NumConstrs") ? m->rows.size() : is("NumQConstrs") ? count_kind(m, 1) : is("NumSOS") ? m->sos.size()
        : is("NumGenConstrs") ? m->inds.size() : is("NumNZs") ? nnz : is("SPX/NumIters") ? m->spxiters
-       : is("IPM/NumIters") ? m->ipmiters : is("IsInteger") ? integer : is("GenConstrType") ? 6
+       : is("IPM/NumIters") ? m->ipmiters : is("IsInteger") ? is_integer(m) : is("GenConstrType") ? 6
        : is("Status") ? m->status : is("Dim") ? m->psd[i].dim : is("NumPsdVars") ? m->psd.size()
        : is("NumPsdConstrs") ? count_kind(m, 2) : is("SolCount") ? std::max<double>(m->pool.size(), m->has)
        : is("NumObj") ? std::max<size_t>(1, m->objs.size()) : is("ObjConst") ? m->objcon
@@ -270,8 +268,22 @@ void clear_solution(Model *m) {
     for (Objective &o : m->objs) o.val = UNDEF;
 }
 
+// Whether the model has integer, binary, semicontinuous or semi-integer variables, SOS or
+// indicator constraints.
+bool is_integer(const Model *m) {
+    return std::any_of(m->vars.begin(), m->vars.end(), [](const Var &x) { return x.type != 'C'; })
+                || !m->sos.empty() || !m->inds.empty();
+}
+
+// The linear objective, with its constant, at x.
+double objective_of(const Model *m, const std::vector<double> &x) {
+    double v = m->objcon;
+    for (size_t j = 0; j < m->vars.size(); ++j) v += m->vars[j].obj * x[j];
+    return v;
+}
+
 // a'x plus the quadratic terms of the row at x (its PSD part is not counted).
-double row_value(const Model *, const Row &r, const std::vector<double> &x) {
+double row_value(const Row &r, const double *x) {
     double v = 0;
     for (auto &kv : r.lin) v += kv.second * x[kv.first];
     for (const QTerm &t : r.q) v += t.v * x[t.i] * x[t.j];
@@ -640,8 +652,7 @@ API int MDOsetmatattrelement(Model *m, const char *name, int i, int nnz, int row
 }
 
 API int MDOoptimize(Model *m) {
-    bool integer = std::any_of(m->vars.begin(), m->vars.end(), [](const Var &x) { return x.type != 'C'; })
-                || !m->sos.empty() || !m->inds.empty();
+    bool integer = is_integer(m);
     bool quadratic = !m->qobj.empty() || count_kind(m, 1) > 0;
     bool psd = !m->psd.empty() || count_kind(m, 2) > 0;
     if ((integer && (quadratic || psd)) || (quadratic && psd)) return fail(&m->env, SOLVER_NOT_AVAILABLE);

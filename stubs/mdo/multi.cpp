@@ -47,7 +47,7 @@ int solve_copy(Model *m, Model &copy) {
     take(m->dual, copy.dual, rows), take(m->rbasis, copy.rbasis, rows);
     m->psdx = copy.psdx, m->act.clear(), m->pool.clear();
     for (auto &x : copy.pool) m->pool.emplace_back(x.begin(), x.begin() + n);
-    for (size_t i = 0; m->has && i < rows; ++i) m->act.push_back(row_value(m, m->rows[i], m->x));
+    for (size_t i = 0; m->has && i < rows; ++i) m->act.push_back(row_value(m->rows[i], m->x.data()));
     return error;
 }
 

@@ -36,8 +36,7 @@ Bool eval_grad_f(Index n, Number *x, Bool, Number *grad, UserDataPtr data) {
 
 Bool eval_g(Index, Number *x, Bool, Index rows, Number *g, UserDataPtr data) {
     Model *m = ((Qp *)data)->m;
-    std::vector<double> xs(x, x + m->vars.size());
-    for (int i = 0; i < rows; ++i) g[i] = row_value(m, m->rows[i], xs);
+    for (int i = 0; i < rows; ++i) g[i] = row_value(m->rows[i], x);
     return 1;
 }
 

@@ -117,8 +117,7 @@ int solve_sdp(Model *m) {
         m->x = offset;
         for (int k = 0; k < n; ++k)
             for (auto &part : parts[k]) m->x[k] += part.second * s[part.first];
-        m->objval = m->objcon;
-        for (int k = 0; k < n; ++k) m->objval += m->vars[k].obj * m->x[k];
+        m->objval = objective_of(m, m->x);
         for (size_t j = 0; j < m->psd.size(); ++j) {
             int dim = m->psd[j].dim;
             SDPConeGetXArray(sdpcone, j, &xx, &len);
@@ -129,7 +128,7 @@ int solve_sdp(Model *m) {
         }
         m->bound = m->objval;
         for (size_t i = 0; i < m->rows.size(); ++i) {
-            double a = row_value(m, m->rows[i], m->x);
+            double a = row_value(m->rows[i], m->x.data());
             for (auto &kv : m->rows[i].psd)
                 for (auto &e : kv.second) a += e.second * m->psdx[kv.first][e.first];
             m->act.push_back(a);
