@@ -3,7 +3,7 @@ using System;
 namespace Mindopt
 {
     /// <summary>
-    /// Class <c>Mindopt.MDOGenConstr</c> models a general constraint for Mindopt.NET.
+    /// Class <c>Mindopt.MDOGenConstr</c> models a general constraint.
     /// </summary>
     public class MDOGenConstr : MDO.IIndexed
     {
