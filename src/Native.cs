@@ -127,8 +127,9 @@ namespace Mindopt
             {
                 _n = n;
                 _size = size;
-                _mem = Marshal.AllocHGlobal(Math.Max(1, n * size));
-                Marshal.Copy(new byte[Math.Max(1, n * size)], 0, _mem, Math.Max(1, n * size));
+                int bytes = Math.Max(1, n * size);
+                _mem = Marshal.AllocHGlobal(bytes);
+                Marshal.Copy(new byte[bytes], 0, _mem, bytes);
             }
 
             public IntPtr AsPtr(int i) => IntPtr.Add(_mem, i * _size);

@@ -3,7 +3,6 @@
 #include "mdo.h"
 #include <glpk.h>
 #include <algorithm>
-#include <chrono>
 #include <climits>
 #include <cmath>
 #include <cstring>
@@ -237,7 +236,6 @@ int status_of_lp(glp_prob *p, int ret) {
 
 // Solves the problem built from the model and stores the results in it.
 int solve_built(Model *m, glp_prob *p, bool integer) {
-    auto begin = std::chrono::steady_clock::now();
     int n = m->vars.size(), rows = m->rows.size();
     bool output = iparam(m, "OutputFlag") != 0;
     double maxtime = iparam(m, "MaxTime");
@@ -315,7 +313,6 @@ int solve_built(Model *m, glp_prob *p, bool integer) {
         } else if (m->status == S_UNBOUNDED) m->status = S_INF_OR_UBD;
     }
     glp_term_hook(nullptr, nullptr);
-    m->time = std::chrono::duration<double>(std::chrono::steady_clock::now() - begin).count();
     return OKAY;
 }
 
@@ -340,7 +337,7 @@ API int MDOcbget(Search *s, int where, int what, void *result) {
     case 200: return MDOgetintattr(m, "NumVars", (int *)result);
     case 201: return MDOgetintattr(m, "NumConstrs", (int *)result);
     case 202: return MDOgetintattr(m, "NumNZs", (int *)result);
-    case 300: d = m->pool.empty() ? (m->sense == -1 ? -INF : INF) : objective_of(m, m->pool.front()); break;
+    case 300: d = m->pool.empty() ? (m->sense == -1 ? -INF : INF) : objective_of(m, m->pool.front().data()); break;
     case 301: d = m->bound; break;
     case 302:
         if (where != 5) return fail(&m->env, CB_INVALID_WHAT);

@@ -85,7 +85,7 @@ void logline(Env *e, const std::string &text);
 // model.cpp
 void clear_solution(Model *m);
 bool is_integer(const Model *m);
-double objective_of(const Model *m, const std::vector<double> &x);
+double objective_of(const Model *m, const double *x);
 double row_value(const Row &r, const double *x);
 // lp.cpp, qp.cpp, sdp.cpp, multi.cpp
 int solve_special(Model *m);

@@ -2,6 +2,7 @@
 // indicator constraints, attributes and queries.
 #include "mdo.h"
 #include <algorithm>
+#include <chrono>
 #include <cstring>
 
 namespace {
@@ -276,7 +277,7 @@ bool is_integer(const Model *m) {
 }
 
 // The linear objective, with its constant, at x.
-double objective_of(const Model *m, const std::vector<double> &x) {
+double objective_of(const Model *m, const double *x) {
     double v = m->objcon;
     for (size_t j = 0; j < m->vars.size(); ++j) v += m->vars[j].obj * x[j];
     return v;
@@ -290,22 +291,6 @@ double row_value(const Row &r, const double *x) {
     return v;
 }
 
-API int MDOnewmodel(Env *env, Model **modelP, const char *name, int numvars, const double *obj,
-                    const double *lb, const double *ub, const char *vtype, const char **varnames) {
-    if (!env->started) return fail(env, INVALID_ARGUMENT);
-    Model *m = new Model();
-    m->env = *env;
-    m->name = name ? name : "";
-    for (int j = 0; j < numvars; ++j) {
-        Var v;
-        v.obj = obj ? obj[j] : 0, v.lb = lb ? lb[j] : 0, v.ub = ub ? ub[j] : INF, v.type = vtype ? vtype[j] : 'C';
-        v.name = varnames && varnames[j] ? varnames[j] : default_name("C", j);
-        m->vars.push_back(v);
-    }
-    *modelP = m;
-    return OKAY;
-}
-
 // The copy has no callback: its MDOModel sets its own.
 API Model *MDOcopymodel(Model *m) {
     Model *copy = new Model(*m);
@@ -317,9 +302,8 @@ API Env *MDOgetenv(Model *m) { return &m->env; }
 
 API int MDOaddvars(Model *m, int numvars, int numnz, const int *vbeg, const int *vind, const double *vval,
                    const double *obj, const double *lb, const double *ub, const char *vtype, const char **varnames) {
-    if (numnz)
-        for (int k = 0; k < numnz; ++k)
-            if (vind[k] < 0 || vind[k] >= (int)m->rows.size()) return fail(&m->env, INVALID_ROW_IDX);
+    for (int k = 0; k < numnz; ++k)
+        if (vind[k] < 0 || vind[k] >= (int)m->rows.size()) return fail(&m->env, INVALID_ROW_IDX);
     for (int j = 0; j < numvars; ++j) {
         Var v;
         v.obj = obj ? obj[j] : 0, v.lb = lb ? lb[j] : 0, v.ub = ub ? ub[j] : INF, v.type = vtype ? vtype[j] : 'C';
@@ -331,6 +315,16 @@ API int MDOaddvars(Model *m, int numvars, int numnz, const int *vbeg, const int 
     }
     clear_solution(m);
     return OKAY;
+}
+
+API int MDOnewmodel(Env *env, Model **modelP, const char *name, int numvars, const double *obj,
+                    const double *lb, const double *ub, const char *vtype, const char **varnames) {
+    if (!env->started) return fail(env, INVALID_ARGUMENT);
+    Model *m = new Model();
+    m->env = *env;
+    m->name = name ? name : "";
+    *modelP = m;
+    return MDOaddvars(m, numvars, 0, nullptr, nullptr, nullptr, obj, lb, ub, vtype, varnames);
 }
 
 API int MDOaddvar(Model *m, int numnz, const int *vind, const double *vval, double obj, double lb,
@@ -366,15 +360,13 @@ API int MDOaddrangeconstrs(Model *m, int numconstrs, int numnz, const int *cbeg,
 // A row of sense '<', '>' or '=' against rhs; with no senses given, rows are equalities.
 API int MDOaddconstrs(Model *m, int numconstrs, int numnz, const int *cbeg, const int *cind,
                       const double *cval, const char *sense, const double *rhs, const char **names) {
+    std::vector<double> lower(numconstrs), upper(numconstrs);
     for (int i = 0; i < numconstrs; ++i) {
         double r = rhs ? rhs[i] : 0;
         char s = sense ? sense[i] : '=';
-        int beg = numnz ? cbeg[i] : 0, end = i + 1 < numconstrs && numnz ? cbeg[i + 1] : numnz;
-        int error = add_row(m, end - beg, cind + beg, cval + beg, s == '<' ? -INF : r, s == '>' ? INF : r,
-                            names && names[i] ? names[i] : nullptr, 0);
-        if (error) return error;
+        lower[i] = s == '<' ? -INF : r, upper[i] = s == '>' ? INF : r;
     }
-    return OKAY;
+    return MDOaddrangeconstrs(m, numconstrs, numnz, cbeg, cind, cval, lower.data(), upper.data(), names);
 }
 
 API int MDOaddqconstr(Model *m, int numlnz, const int *lind, const double *lval, int numqnz,
@@ -657,6 +649,8 @@ API int MDOoptimize(Model *m) {
     bool psd = !m->psd.empty() || count_kind(m, 2) > 0;
     if ((integer && (quadratic || psd)) || (quadratic && psd)) return fail(&m->env, SOLVER_NOT_AVAILABLE);
     clear_solution(m);
-    if (m->relax || !m->objs.empty()) return solve_special(m);
-    return psd ? solve_sdp(m) : quadratic ? solve_qp(m) : solve_lp(m);
+    auto begin = std::chrono::steady_clock::now();
+    int error = m->relax || !m->objs.empty() ? solve_special(m) : psd ? solve_sdp(m) : quadratic ? solve_qp(m) : solve_lp(m);
+    m->time = std::chrono::duration<double>(std::chrono::steady_clock::now() - begin).count();
+    return error;
 }

@@ -40,7 +40,7 @@ int solve_copy(Model *m, Model &copy) {
     int error = MDOoptimize(&copy);
     size_t n = m->vars.size(), rows = m->rows.size();
     m->status = copy.status, m->has = copy.has, m->objval = copy.objval, m->bound = copy.bound;
-    m->gapabs = copy.gapabs, m->gaprel = copy.gaprel, m->time = copy.time;
+    m->gapabs = copy.gapabs, m->gaprel = copy.gaprel;
     m->spxiters = copy.spxiters, m->ipmiters = copy.ipmiters, m->primalray = copy.primalray, m->dualray = copy.dualray;
     auto take = [](auto &to, const auto &from, size_t len) { to.assign(from.begin(), from.begin() + std::min(len, from.size())); };
     take(m->x, copy.x, n), take(m->rc, copy.rc, n), take(m->cbasis, copy.cbasis, n);

@@ -2,7 +2,6 @@
 // quadratic rows, solved through Ipopt's C interface.
 #include "mdo.h"
 #include <IpStdCInterface.h>
-#include <chrono>
 
 namespace {
 struct Qp {
@@ -12,10 +11,9 @@ struct Qp {
     int njac = 0, iters = 0;
 };
 
-Bool eval_f(Index n, Number *x, Bool, Number *obj, UserDataPtr data) {
+Bool eval_f(Index, Number *x, Bool, Number *obj, UserDataPtr data) {
     Model *m = ((Qp *)data)->m;
-    double v = m->objcon;
-    for (int j = 0; j < n; ++j) v += m->vars[j].obj * x[j];
+    double v = objective_of(m, x);
     for (const QTerm &t : m->qobj) v += t.v * x[t.i] * x[t.j];
     *obj = m->sense * v;
     return 1;
@@ -84,7 +82,6 @@ void structure(Qp &qp, const std::vector<QTerm> &q) {
 } // namespace
 
 int solve_qp(Model *m) {
-    auto begin = std::chrono::steady_clock::now();
     int n = m->vars.size(), rows = m->rows.size();
     Qp qp;
     qp.m = m;
@@ -130,6 +127,5 @@ int solve_qp(Model *m) {
         for (int i = 0; i < rows; ++i) m->dual.push_back(-m->sense * mult[i]);
         for (int j = 0; j < n; ++j) m->rc.push_back(m->sense * (zl[j] - zu[j]));
     }
-    m->time = std::chrono::duration<double>(std::chrono::steady_clock::now() - begin).count();
     return OKAY;
 }

@@ -5,7 +5,6 @@
 extern "C" {
 #include <dsdp5.h>
 }
-#include <chrono>
 
 namespace {
 struct Equality { std::map<int, double> lp; std::map<int, std::map<int, double>> psd; double rhs; };
@@ -23,7 +22,6 @@ void add_matrix(std::map<int, double> &out, const std::map<int, double> &entries
 } // namespace
 
 int solve_sdp(Model *m) {
-    auto begin = std::chrono::steady_clock::now();
     int n = m->vars.size(), lpvars = 0;
     std::vector<double> cost, offset(n);
     std::vector<std::vector<std::pair<int, double>>> parts(n); // x_k = offset + sum coef * s
@@ -117,7 +115,7 @@ int solve_sdp(Model *m) {
         m->x = offset;
         for (int k = 0; k < n; ++k)
             for (auto &part : parts[k]) m->x[k] += part.second * s[part.first];
-        m->objval = objective_of(m, m->x);
+        m->objval = objective_of(m, m->x.data());
         for (size_t j = 0; j < m->psd.size(); ++j) {
             int dim = m->psd[j].dim;
             SDPConeGetXArray(sdpcone, j, &xx, &len);
@@ -136,6 +134,5 @@ int solve_sdp(Model *m) {
         }
     }
     DSDPDestroy(dsdp);
-    m->time = std::chrono::duration<double>(std::chrono::steady_clock::now() - begin).count();
     return OKAY;
 }
