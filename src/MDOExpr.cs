@@ -73,11 +73,11 @@ namespace Mindopt
 
             internal void Add(T value)
             {
-                // Appends to a shared block without copying while no sharer has grown it past this
-                // list's length. For example, a has 3 items and b = a.Copy(); a.Add(x) makes the
-                // block 4 long with a._len 4 and b._len 3. b.Add(y) then sees 4 != 3 and copies
-                // its 3 items first.
-                if (_data._rc != 1 && _data._data.Count != _len) MakeCopy();
+                // Appends in place while the block ends at this list's length, shared or not. For
+                // example, a has 3 items and b = a.Copy(); a.Add(x) makes the block 4 long with
+                // a._len 4 and b._len 3. b.Add(y) then sees 4 != 3 and copies its 3 items first,
+                // as it does when a has let go of the block meanwhile.
+                if (_data._data.Count != _len) MakeCopy();
                 _data._data.Add(value);
                 _len++;
             }

@@ -969,7 +969,8 @@ public class MDOModel : IDisposable {
 			ind[i] = expr.GetVar(i).Index;
 			val[i] = expr.GetCoeff(i);
 		}
-		Native.setobjectiven(_cmodel, index, priority, weight, abstol, reltol, name, expr.Constant, expr.Size, ind, val);
+		int error = Native.setobjectiven(_cmodel, index, priority, weight, abstol, reltol, name, expr.Constant, expr.Size, ind, val);
+		if (error != 0) throw new MDOException(error);
 	}
 
 	public MDOExpr GetObjective() {

@@ -88,11 +88,10 @@ namespace Mindopt
                         // nothing.
                         if (indDict.ContainsKey(ind)) {
                             ret += coef.Data(j) * indDict[ind];
-                            // ind / Rows and ind / Cols are compared; when they differ, a second
-                            // amount is added. For example, with Rows = Cols = 3 they are always
-                            // equal, so only coef * x is added.
-                            if (ind / coef.Rows != ind / coef.Cols)
-                                ret += coef.Data(j) + indDict[ind];
+                            // An off-diagonal entry stands for its mirror too, so it is counted
+                            // twice.
+                            if (ind / coef.Cols != ind % coef.Cols)
+                                ret += coef.Data(j) * indDict[ind];
                         }
                     }
                 }

@@ -12,12 +12,17 @@ struct Equality { std::map<int, double> lp; std::map<int, std::map<int, double>>
 // Packed lower triangle position of entry (r, c) of the symmetric part.
 int packed(int r, int c) { return r >= c ? r * (r + 1) / 2 + c : c * (c + 1) / 2 + r; }
 
-// Adds the given entries, by flat index, as their symmetric part.
+// Adds the given entries, by flat index, to the packed symmetric matrix: an off-diagonal entry
+// stands for itself and its mirror.
 void add_matrix(std::map<int, double> &out, const std::map<int, double> &entries, int dim, double scale) {
-    for (auto &kv : entries) {
-        int r = kv.first / dim, c = kv.first % dim;
-        out[packed(r, c)] += scale * kv.second * (r == c ? 1 : 0.5);
-    }
+    for (auto &kv : entries) out[packed(kv.first / dim, kv.first % dim)] += scale * kv.second;
+}
+
+// <C, X> for such entries of C and the full matrix X, an off-diagonal entry counted twice.
+double inner(const std::map<int, double> &entries, const std::vector<double> &x, int dim) {
+    double sum = 0;
+    for (auto &kv : entries) sum += kv.second * x[kv.first] * (kv.first / dim == kv.first % dim ? 1 : 2);
+    return sum;
 }
 } // namespace
 
@@ -122,13 +127,12 @@ int solve_sdp(Model *m) {
             m->psdx.emplace_back(dim * dim);
             for (int r = 0; r < dim; ++r)
                 for (int c = 0; c < dim; ++c) m->psdx[j][r * dim + c] = xx[packed(r, c)];
-            for (auto &kv : m->psd[j].obj) m->objval += kv.second * m->psdx[j][kv.first];
+            m->objval += inner(m->psd[j].obj, m->psdx[j], dim);
         }
         m->bound = m->objval;
         for (size_t i = 0; i < m->rows.size(); ++i) {
             double a = row_value(m->rows[i], m->x.data());
-            for (auto &kv : m->rows[i].psd)
-                for (auto &e : kv.second) a += e.second * m->psdx[kv.first][e.first];
+            for (auto &kv : m->rows[i].psd) a += inner(kv.second, m->psdx[kv.first], m->psd[kv.first].dim);
             m->act.push_back(a);
             m->dual.push_back(roweq[i] < 0 ? 0 : m->sense * y[roweq[i]]);
         }

@@ -56,6 +56,13 @@ public class ModelTests
         Assert.Equal(MDO.INFINITY, ranges[0].Get(MDO.DoubleAttr.RHS));
         Assert.Equal(6, model.Get(MDO.IntAttr.NumConstrs));
         Assert.Throws<System.ArgumentException>(() => model.AddConstr(x * y <= 1));
+        // A copy that grew and then let go leaves the original's own next term in place.
+        var a = x + y;
+        var grown = new MDOLinExpr(a);
+        grown.AddTerm(1, x);
+        grown.Clear();
+        a.AddTerm(5, y);
+        Assert.Equal("x + y + 5 * y", a.ToString());
     }
 
     [Fact]

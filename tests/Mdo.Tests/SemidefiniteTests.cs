@@ -3,7 +3,8 @@ using Xunit;
 
 public class SemidefiniteTests
 {
-    static readonly MDOMatrix C = new MDOMatrix(2, 2, 4, 0, new[] { 0, 1, 2, 3 }, new[] { 2.0, 1, 1, 2 });
+    // [[2, 1], [1, 2]] by its lower triangle: an off-diagonal entry stands for its mirror too.
+    static readonly MDOMatrix C = new MDOMatrix(2, 2, 3, 0, new[] { 0, 2, 3 }, new[] { 2.0, 1, 2 });
     static readonly MDOMatrix I = new MDOMatrix(2, 2, 2, 0, new[] { 0, 3 }, new[] { 1.0, 1 });
 
     [Fact]
