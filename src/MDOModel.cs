@@ -638,7 +638,7 @@ public class MDOModel : IDisposable {
 	public MDOVar GetVarByName(string name) {
 		var pindex = new Native.IntArray(1);
 		try {
-			int Retval_ = Native.getvarbyname(_cmodel, name, pindex.AsPtr(0));
+			Native.getvarbyname(_cmodel, name, pindex.AsPtr(0));
 			// A negative index from the solver yields null instead of a wrapper.
 			return pindex.Read(0) >= 0 ? _vars[pindex.Read(0)] : null;
 		} finally {
@@ -686,7 +686,7 @@ public class MDOModel : IDisposable {
 	public MDOConstr GetConstrByName(string name) {
 		var pindex = new Native.IntArray(1);
 		try {
-			int Retval_ = Native.getconstrbyname(_cmodel, name, pindex.AsPtr(0));
+			Native.getconstrbyname(_cmodel, name, pindex.AsPtr(0));
 			return pindex.Read(0) >= 0 ? _constrs[pindex.Read(0)] : null;
 		} finally {
 			pindex.Dispose();
@@ -696,7 +696,7 @@ public class MDOModel : IDisposable {
 	public MDOQConstr GetQConstrByName(string name) {
 		var pindex = new Native.IntArray(1);
 		try {
-			int Retval_ = Native.getqconstrbyname(_cmodel, name, pindex.AsPtr(0));
+			Native.getqconstrbyname(_cmodel, name, pindex.AsPtr(0));
 			return pindex.Read(0) >= 0 ? _qconstrs[pindex.Read(0)] : null;
 		} finally {
 			pindex.Dispose();

@@ -104,10 +104,9 @@ namespace Mindopt
             rowSize = new Native.IntArray(1);
             colSize = new Native.IntArray(1);
             nzs = new Native.IntArray(1);
-            // A checked cast keeps the buffer size from silently overflowing; with zero nonzeros
-            // the buffers are empty.
-            Native.IntArray idxs = new Native.IntArray(checked((int)numNz));
-            Native.DoubleArray vals = new Native.DoubleArray(checked((int)numNz));
+            // With zero nonzeros the buffers are empty.
+            Native.IntArray idxs = new Native.IntArray(numNz);
+            Native.DoubleArray vals = new Native.DoubleArray(numNz);
             try {
                 // The second call writes the indices and values into buffers sized by the first
                 // call.
