@@ -64,7 +64,7 @@ public class MDOModel : IDisposable {
 		_env = another._env;
 		_cmodel = Native.copymodel(another._cmodel);
 		// A null handle from copymodel is reported as an MDOException.
-		if (_cmodel == IntPtr.Zero) throw new MDOException(-2);
+		if (_cmodel == IntPtr.Zero) throw new MDOException(MDO.Error.NOMEMORY);
 		_freed = false;
 		_cenv = Native.getenv(_cmodel);
 		Populate();
@@ -1128,8 +1128,8 @@ public class MDOModel : IDisposable {
 		}
 	}
 	public string Get(MDO.StringParam param) {
-		// The native call writes into a buffer sized for 255 characters.
-		var val = new Native.StringArray(255, 1);
+		// The native call writes into a buffer of MAX_NAMELEN (255) characters.
+		var val = new Native.StringArray(MDO.MAX_NAMELEN, 1);
 		try {
 			int error = Native.getstrparam(_cenv, MDO.NameToString(param), val.AsPtr(0));
 			if (error != 0) throw new MDOException(error);
