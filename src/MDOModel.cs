@@ -466,11 +466,11 @@ public class MDOModel : IDisposable {
 			else dict[var.Index] = coeff;
 		}
 		int linNzs = dict.Count;
-		int psdNzs = psddict.Count;
+		int numPsdVars = psddict.Count;
 		var linIndices = new int[linNzs];
 		var linValues = new double[linNzs];
-		var psdLengths = new int[psdNzs];
-		var psdBegins = new int[psdNzs];
+		var psdVarIndices = new int[numPsdVars];
+		var psdBegins = new int[numPsdVars];
 		int psdNnz = 0;
 		foreach (var matrix in psddict.Values) psdNnz += matrix.Nzs;
 		var psdIndices = new int[psdNnz];
@@ -485,10 +485,10 @@ public class MDOModel : IDisposable {
 		i = 0;
 
 		foreach (var kv in psddict) {
-			// psdLengths receives the PSD variable index of each block, and psdBegins receives
+			// psdVarIndices receives the PSD variable index of each block, and psdBegins receives
 			// that block's offset into psdIndices. Blocks for PSD variable 0 (3 nonzeros) and PSD
 			// variable 2 (2 nonzeros) give {0, 2}, {0, 3} and psdNnz 5.
-			psdLengths[i] = kv.Key;
+			psdVarIndices[i] = kv.Key;
 			psdBegins[i++] = j;
 			Array.Copy(kv.Value._indices, 0, psdIndices, j, kv.Value.Nzs);
 			Array.Copy(kv.Value._data, 0, psdValues, j, kv.Value.Nzs);
@@ -499,8 +499,8 @@ public class MDOModel : IDisposable {
 		lower = BoundAdd(lower, -expr.LinExpr.Constant);
 		upper = BoundAdd(upper, -expr.LinExpr.Constant);
 		int error = Native.addrangepsdconstr(_cmodel,
-			linNzs, psdLengths.Length, psdNnz,
-			linIndices, linValues, psdLengths, psdBegins,
+			linNzs, psdVarIndices.Length, psdNnz,
+			linIndices, linValues, psdVarIndices, psdBegins,
 			psdIndices, psdValues, lower, upper, name);
 		if (error != 0) throw new MDOException(error);
 		return AddPsdConstr();
@@ -745,32 +745,30 @@ public class MDOModel : IDisposable {
 		var qc = new MDOQuadExpr();
 		var lsize = new Native.IntArray(1);
 		var qsize = new Native.IntArray(1);
-		int cqsize, clsize;
+		int clsize, cqsize;
 		try {
 			int error = Native.getqconstr(_cmodel, qconstr.Index, lsize.AsPtr(0), IntPtr.Zero, IntPtr.Zero, qsize.AsPtr(0), IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
 			if (error != 0) throw new MDOException(error);
-			// cqsize holds the linear term count (read from lsize) and clsize the quadratic term
-			// count (read from qsize). The buffers below are sized to match.
-			cqsize = lsize.Read(0);
-			clsize = qsize.Read(0);
+			clsize = lsize.Read(0);
+			cqsize = qsize.Read(0);
 		} finally {
 			lsize.Dispose();
 			qsize.Dispose();
 		}
 		lsize = new Native.IntArray(1);
 		qsize = new Native.IntArray(1);
-		var ind = new Native.IntArray(cqsize);
-		var val = new Native.DoubleArray(cqsize);
-		var rind = new Native.IntArray(clsize);
-		var cind = new Native.IntArray(clsize);
-		var qval = new Native.DoubleArray(clsize);
+		var ind = new Native.IntArray(clsize);
+		var val = new Native.DoubleArray(clsize);
+		var rind = new Native.IntArray(cqsize);
+		var cind = new Native.IntArray(cqsize);
+		var qval = new Native.DoubleArray(cqsize);
 		try {
 			int error = Native.getqconstr(_cmodel, qconstr.Index, lsize.AsPtr(0), ind.AsPtr(0), val.AsPtr(0), qsize.AsPtr(0), rind.AsPtr(0), cind.AsPtr(0), qval.AsPtr(0));
 			if (error != 0) throw new MDOException(error);
-			for (int i = 0; i < cqsize; ++i) {
+			for (int i = 0; i < clsize; ++i) {
 				qc.AddTerm(val.Read(i), _vars[ind.Read(i)]);
 			}
-			for (int i = 0; i < clsize; ++i) {
+			for (int i = 0; i < cqsize; ++i) {
 				qc.AddTerm(qval.Read(i), _vars[rind.Read(i)], _vars[cind.Read(i)]);
 			}
 			return qc;
@@ -1071,15 +1069,14 @@ public class MDOModel : IDisposable {
 			int numVars = Get(MDO.IntAttr.NumVars);
 			int numConstrs = Get(MDO.IntAttr.NumConstrs);
 			// Each array is sized to the larger of the two counts so it can serve both variables
-			// and constraints. With 5 variables and 3 constraints both have length 5. lb holds
-			// unit penalties and ub holds MDO.INFINITY; vrelax and crelax choose between them per
-			// group.
+			// and constraints. With 5 variables and 3 constraints both have length 5. vrelax and
+			// crelax choose per group between unit penalties and MDO.INFINITY.
 			int numVarConstrs = numVars > numConstrs ? numVars : numConstrs;
-			var lb = new double[numVarConstrs];
-			var ub = new double[numVarConstrs];
-			for (int i = 0; i < lb.Length; ++i) lb[i] = 1;
-			for (int i = 0; i < ub.Length; ++i) ub[i] = MDO.INFINITY;
-			int error = Native.feasrelax(_cmodel, relaxobjtype, minrelax ? 1 : 0, vrelax ? lb : ub, vrelax ? lb : ub, crelax ? lb : ub, penval.AsPtr(0));
+			var unitPenalties = new double[numVarConstrs];
+			var infinitePenalties = new double[numVarConstrs];
+			for (int i = 0; i < unitPenalties.Length; ++i) unitPenalties[i] = 1;
+			for (int i = 0; i < infinitePenalties.Length; ++i) infinitePenalties[i] = MDO.INFINITY;
+			int error = Native.feasrelax(_cmodel, relaxobjtype, minrelax ? 1 : 0, vrelax ? unitPenalties : infinitePenalties, vrelax ? unitPenalties : infinitePenalties, crelax ? unitPenalties : infinitePenalties, penval.AsPtr(0));
 			if (error != 0) throw new MDOException(error);
 			return minrelax ? penval.Read(0) : 0;
 		} finally {
